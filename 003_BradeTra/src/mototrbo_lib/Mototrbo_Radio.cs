@@ -150,7 +150,9 @@ namespace mototrbo_lib
                 req.Count = 3;   // doesn't matter for this request, should be all items
 
                 XNLPacket_XCMP resp = this.SendXCMPPacket(req);
-                XCMPFunctions.XCMP_NavRep nr = new XCMPFunctions.XCMP_NavRep(resp.GetBytes());
+                if (resp != null)
+                    return new XCMPFunctions.XCMP_NavRep(resp.GetBytes());
+                else return new XCMPFunctions.XCMP_NavRep();
             }
             return null;
         }
