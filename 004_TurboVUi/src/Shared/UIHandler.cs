@@ -1,0 +1,33 @@
+using System;
+using System.Windows.Forms;
+
+namespace Shared
+{
+    /// <summary>
+    /// Runs delegates on the UI thread. The program sets Instance once, on its UI thread, before
+    /// any window is made: Shared.UIHandler.Instance = new Shared.UIHandler();
+    /// </summary>
+    public class UIHandler : Control
+    {
+        public static UIHandler Instance = null;
+
+        public UIHandler()
+        {
+            // The handle ties this control to the thread that creates it.
+            CreateHandle();
+        }
+
+        /// <summary>
+        /// Marshals to the UI thread when called from another thread; otherwise runs the delegate
+        /// directly, so a caller on the UI thread needs no running message loop.
+        /// </summary>
+        public new object Invoke(Delegate method)
+        {
+            if (InvokeRequired)
+            {
+                return base.Invoke(method);
+            }
+            return method.DynamicInvoke();
+        }
+    }
+}
