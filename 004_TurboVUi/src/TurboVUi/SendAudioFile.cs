@@ -1,5 +1,3 @@
-using SlimDSP;
-
 namespace TurboVUi
 {
     public struct EndTransmitThreadStruct

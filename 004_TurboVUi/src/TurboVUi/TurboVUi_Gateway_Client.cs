@@ -11,6 +11,7 @@ using System.IO;
 using DSPUtility;
 using FileLogLib;
 using System.Linq;
+using XCMP = mototrbo_lib.XCMP;
 
 namespace TurboVUi
 {
@@ -56,13 +57,11 @@ namespace TurboVUi
         public delegate void OnDisplayChangeDel(RadioDisplayLineMsg[] lines);
         public event OnDisplayChangeDel OnDisplayChange;
 
-        public delegate void OnCallStatusChangeDel(TurboVUi_Gateway_Client client, CALL_DIRECTION dir, User toUser, User fromUser, Group group, CALL_PRIORITY callPriority);
         public event OnCallStatusChangeDel OnCallStatusChange;
 
         public delegate void OnIndicatorUpdateDel(INDICATOR_ID ind_id, INDICATOR_STATE state);
         public event OnIndicatorUpdateDel OnIndicatorUpdate;
 
-        public delegate void OnCallAlertDel(TurboVUi_Gateway_Client client, User fromUser);
         public event OnCallAlertDel OnCallAlert;
 
         public delegate void OnExitCallAlertDel();
@@ -92,7 +91,6 @@ namespace TurboVUi
         public delegate void OnEmergencyStateChangeDel(bool enabled);
         public event OnEmergencyStateChangeDel OnEmergencyStateChange;
 
-        public delegate void OnEmergencyReceiveDel(TurboVUi_Gateway_Client client, User user);
         public event OnEmergencyReceiveDel OnEmergencyReceive;
 
 
@@ -133,7 +131,6 @@ namespace TurboVUi
         public delegate void OnRxAudioStreamEndDel(object sender, AudioStreamEndMsg msg);
         public event OnRxAudioStreamEndDel OnRxAudioStreamEnd;
 
-        public delegate void OnImmediateLocationResponseDel(TurboVUi_Gateway_Client client, ImmediateLocationResponseMsg msg);
         public event OnImmediateLocationResponseDel OnImmediateLocationResponse;
 
         public delegate void OnNotifyMessageDel(TurboVUi_Gateway_Client client, NotifyMessage notify);
@@ -162,7 +159,6 @@ namespace TurboVUi
         public delegate void OnGPSDataMsgDel(TurboVUi_Gateway_Client client, GPSDataMsg msg);
         public event OnGPSDataMsgDel OnGPSDataMsg;
 
-        public delegate void OnChangeUserStatusDel(TurboVUi_Gateway_Client client, UserAvailabilityStructV2 userStatus, bool isDataCurrent);
         public event OnChangeUserStatusDel OnChangeUserStatus;
 
         public delegate void OnRemoteCheckRadioResponseDel(User user, bool success);
@@ -482,7 +478,7 @@ namespace TurboVUi
 
         private void SetLoginReply(LoginReply msg)
         {
-            this.loginReply = msg;
+            this.LoginReply = msg;
             this.User = loginReply.user;
             this.Account = msg.account;
             this.GatewayMajVers = (ushort)msg.serverMajorVersion;
@@ -1210,8 +1206,8 @@ namespace TurboVUi
 
             if (onTransmitStatusChange != null)
                 onTransmitStatusChange((sendAudioState == SENDAUDIOSTATE.TRANSFERING ?
-                    TRANSMIT_STATUS_CHANGE.REQUEST_SUCCESS :
-                    TRANSMIT_STATUS_CHANGE.REQUEST_FAIL));
+                    TRANSMIT_STATUS_CHANGE.SUCCESS :
+                    TRANSMIT_STATUS_CHANGE.RADIO_BUSY));
         }
 
         #endregion
