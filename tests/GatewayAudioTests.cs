@@ -29,12 +29,12 @@ namespace Tests
             l.Stop();
             gateway = new GatewayStandIn(port);
             gateway.Start();
+            TurboVUi_Gateway_Client.AudioFormatCompression = AudioFormatCompression.None;
         }
 
         public void Dispose()
         {
             gateway.Stop();
-            TurboVUi_Gateway_Client.AudioFormatCompression = AudioFormatCompression.None;
         }
 
         static void Wait(WaitHandle e)
