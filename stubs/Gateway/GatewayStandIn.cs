@@ -1,6 +1,8 @@
 // Stands in for the radio gateway server that TurboVUi clients log in to. It listens on loopback,
-// answers each client request with the reply the client expects, relays texts and call alerts
-// between connected clients and pushes server messages on typed commands (Execute).
+// answers each client request with the reply the client expects, relays texts, call alerts
+// and audio between connected clients, keeps the history (texts, call alerts, emergencies, audio),
+// answers history queries, plays recorded audio back and pushes server messages on typed
+// commands (Execute).
 // It is not a licence server and decides nothing about licences: every login succeeds.
 using System;
 using System.Collections.Generic;
@@ -14,17 +16,17 @@ using TurboVUi;
 
 namespace Gateway
 {
-    public partial class GatewayStandIn
+    public class GatewayStandIn
     {
-        public class Client
+        private class Client
         {
             public SocketConnection conn;
             public User user;
             public string login;
         }
 
-        protected Dictionary<Type, Action<Client, SocketMessage>> handlers = new Dictionary<Type, Action<Client, SocketMessage>>();
-        protected List<Client> clients = new List<Client>();
+        private Dictionary<Type, Action<Client, SocketMessage>> handlers = new Dictionary<Type, Action<Client, SocketMessage>>();
+        private List<Client> clients = new List<Client>();
         private List<User> knownClients = new List<User>();
         private User[] radios;
         private Zone[] zones;
@@ -32,10 +34,6 @@ namespace Gateway
         private uint nextClientId = 1;
         private ushort nextTmsId = 1;
         private uint upgradeSize, upgradeReceived, upgradeBlocks;
-
-        partial void RegisterAudioHistoryHandlers();
-        partial void ExecuteAudioHistory(string[] words, ref string result);
-        partial void RecordHistory(GWHistoryEvent v1, GWHistoryEvent v2);
 
         public GatewayStandIn(int port)
         {
@@ -161,12 +159,12 @@ namespace Gateway
             }
         }
 
-        protected static void Log(string text)
+        private static void Log(string text)
         {
             Console.WriteLine("gateway: " + text);
         }
 
-        protected int Broadcast(object msg, Client except)
+        private int Broadcast(object msg, Client except)
         {
             Client[] list;
             lock (clients)
@@ -176,12 +174,12 @@ namespace Gateway
             return list.Length;
         }
 
-        protected void SendTo(Client c, object msg)
+        private void SendTo(Client c, object msg)
         {
             Reply(c, null, msg);
         }
 
-        protected void Reply(Client c, SocketMessage request, object body)
+        private void Reply(Client c, SocketMessage request, object body)
         {
             try
             {
@@ -193,7 +191,7 @@ namespace Gateway
             }
         }
 
-        protected Client FindClient(User u)
+        private Client FindClient(User u)
         {
             lock (clients)
                 return clients.FirstOrDefault(c => u != null && u.isClient && c.user.id == u.id);
@@ -377,6 +375,137 @@ namespace Gateway
                 return "bad command (" + e.Message + "); type help";
             }
             return "sent " + msg.GetType().Name + " to " + Broadcast(msg, null) + " client(s)";
+        }
+
+        private class Recording
+        {
+            public Client from;
+            public User toUser;
+            public PCMAudioFormat format;
+            public List<byte[]> data = new List<byte[]>();
+            public bool ended;
+        }
+
+        private bool busy;
+        // The V2 form of each event; the V1 form is only pushed live
+        private List<GWHistoryEvent> history = new List<GWHistoryEvent>();
+        private Dictionary<AudioID, Recording> recordings = new Dictionary<AudioID, Recording>();
+
+        private void RegisterAudioHistoryHandlers()
+        {
+            handlers[typeof(RequestToSendAudioMsg)] = (c, m) =>
+            {
+                RequestToSendAudioMsg r = (RequestToSendAudioMsg)m.body;
+                if (!busy)
+                    lock (recordings)
+                        recordings[r.aid] = new Recording { from = c, toUser = r.toUser };
+                SendTo(c, new RequestToSendAudioReplyMsg(!busy, 0, r.audioDir, r.toUser, r.aid));
+            };
+            handlers[typeof(AudioStreamBeginMsg)] = (c, m) =>
+            {
+                AudioStreamBeginMsg b = (AudioStreamBeginMsg)m.body;
+                Recording r;
+                lock (recordings)
+                    if (recordings.TryGetValue(b.aid, out r))
+                        r.format = b.audioFormat;
+                Broadcast(b, c);
+            };
+            handlers[typeof(AudioStreamDataMsg)] = (c, m) =>
+            {
+                AudioStreamDataMsg d = (AudioStreamDataMsg)m.body;
+                Recording r;
+                lock (recordings)
+                    if (recordings.TryGetValue(d.aid, out r))
+                        r.data.Add(d.data);
+                Broadcast(d, c);
+            };
+            handlers[typeof(AudioStreamEndMsg)] = AudioEnd;
+            handlers[typeof(GetPreviousHistoryEventsMsg)] = (c, m) =>
+            {
+                GetPreviousHistoryEventsMsg q = (GetPreviousHistoryEventsMsg)m.body;
+                GWHistoryEvent[] list;
+                lock (history)
+                    list = q.searchForward
+                        ? history.Where(e => e.dateTime >= q.start).Take((int)q.count).ToArray()
+                        : history.Where(e => e.dateTime < q.start).Reverse().Take((int)q.count).Reverse().ToArray();
+                SendTo(c, new GetPreviousHistoryEventsMsg(q.start, q.count, q.searchForward, DataUtil.Compress(DataUtil.Serialize(list))));
+            };
+            handlers[typeof(HistoryAudioFileStartMsg)] = PlayBack;
+        }
+
+        private void AudioEnd(Client c, SocketMessage m)
+        {
+            AudioID aid = ((AudioStreamEndMsg)m.body).aid;
+            Broadcast(m.body, c);
+            Recording r;
+            lock (recordings)
+            {
+                if (!recordings.TryGetValue(aid, out r) || r.ended)
+                    return;
+                r.ended = true;
+            }
+            DateTime now = DateTime.Now;
+            RecordHistory(new GWAudioHistoryEvent { user = c.user, dateTime = now, aid = aid }, new GWAudioHistoryEventV2 { user = c.user, dateTime = now, aid = aid, toUser = r.toUser });
+        }
+
+        /// <summary>
+        /// Sends a recorded stream from pos (0..1 of its packets) to the client that asked.
+        /// </summary>
+        private void PlayBack(Client c, SocketMessage m)
+        {
+            HistoryAudioFileStartMsg s = (HistoryAudioFileStartMsg)m.body;
+            Recording r;
+            byte[][] data;
+            lock (recordings)
+            {
+                if (!recordings.TryGetValue(s.aid, out r))
+                    return;
+                data = r.data.ToArray();
+            }
+            SendTo(c, new HistoryAudioFileStateChangeMsg { state = FILESTREAMERSTATE.PLAYING, pos = s.pos, audioId = s.aid, audioFormat = r.format });
+            for (int i = (int)(s.pos * data.Length); i < data.Length; i++)
+                SendTo(c, new HistoryAudioFileDataMsg { aid = s.aid, data = data[i], packetNumber = (ushort)i, pos = (i + 1f) / data.Length });
+            SendTo(c, new HistoryAudioFileStateChangeMsg { state = FILESTREAMERSTATE.STOPPED, pos = 1, audioId = s.aid });
+        }
+
+        private void RecordHistory(GWHistoryEvent v1, GWHistoryEvent v2)
+        {
+            lock (history)
+                history.Add(v2);
+            Broadcast(v1, null);
+            Broadcast(v2, null);
+        }
+
+        private void ExecuteAudioHistory(string[] w, ref string result)
+        {
+            switch (w[0])
+            {
+                case "busy":
+                    busy = w[1] == "on";
+                    result = "radio busy: " + busy;
+                    break;
+                case "endtx":
+                    KeyValuePair<AudioID, Recording>[] open;
+                    lock (recordings)
+                        open = recordings.Where(r => !r.Value.ended).ToArray();
+                    foreach (KeyValuePair<AudioID, Recording> r in open)
+                        SendTo(r.Value.from, new AudioStreamEndMsg(r.Key));
+                    result = "ended " + open.Length + " transmission(s)";
+                    break;
+                case "history":
+                    lock (history)
+                        result = string.Join(Environment.NewLine, history.Select((e, i) => (i + 1) + ": " + e.dateTime + " " + e.GetType().Name + " from " + e.user));
+                    break;
+                case "remove":
+                    GWHistoryEvent ev;
+                    lock (history)
+                    {
+                        ev = history[int.Parse(w[1]) - 1];
+                        history.Remove(ev);
+                    }
+                    result = "sent RemoveHistoryEventMsg to " + Broadcast(new RemoveHistoryEventMsg { historyEvent = ev }, null) + " client(s)";
+                    break;
+            }
         }
     }
 }

@@ -6,11 +6,8 @@ namespace mototrbo_lib
 
     public enum XNL_OPCODE
     {
-        XNL_MASTER_STATUS_BROADCAST = 0x02,
         XNL_DEVICE_AUTH_KEY_REQUEST = 0x04,
-        XNL_DEVICE_AUTH_KEY_REPLY = 0x05,
         XNL_DEVICE_CONN_REQUEST = 0x06,
-        XNL_DEVICE_CONN_REPLY = 0x07,
         XNL_DATA_MSG = 0x0B,
         XNL_DATA_MSG_ACK = 0x0C
     }

@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Forms;
 
 namespace Shared
@@ -15,19 +14,6 @@ namespace Shared
         {
             // The handle ties this control to the thread that creates it.
             CreateHandle();
-        }
-
-        /// <summary>
-        /// Marshals to the UI thread when called from another thread; otherwise runs the delegate
-        /// directly, so a caller on the UI thread needs no running message loop.
-        /// </summary>
-        public new object Invoke(Delegate method)
-        {
-            if (InvokeRequired)
-            {
-                return base.Invoke(method);
-            }
-            return method.DynamicInvoke();
         }
     }
 }

@@ -18,7 +18,7 @@ namespace TurboVUi
 
     public enum CHANNEL_TYPE { INVALID, ANALOG, DIGITAL }
 
-    public enum SERVER_REPLY { SUCCESS, FAIL }
+    public enum SERVER_REPLY { SUCCESS }
 
     public enum AUDIO_DIRECTION { TRANSMIT, CLIENT_LOOPBACK, CLIENT_TO_SERVER }
 

@@ -20,10 +20,6 @@ namespace TurboVUi
         public ulong patchId;
         public User lastUserLogin;
 
-        public LoginRequest()
-        {
-        }
-
         public LoginRequest(LICENSE_TYPE licenseType, string user, string pass, string winUser, string machine, string[] ips, string mac, int major, int minor)
         {
             this.licenseType = licenseType;
@@ -69,10 +65,6 @@ namespace TurboVUi
         public User toUser;
         public AudioID aid;
 
-        public RequestToSendAudioMsg()
-        {
-        }
-
         public RequestToSendAudioMsg(AUDIO_DIRECTION audioDir, User toUser, AudioID aid)
         {
             this.audioDir = audioDir;
@@ -89,10 +81,6 @@ namespace TurboVUi
         public AUDIO_DIRECTION audioDir;
         public User toUser;
         public AudioID aid;
-
-        public RequestToSendAudioReplyMsg()
-        {
-        }
 
         public RequestToSendAudioReplyMsg(bool success, int reason, AUDIO_DIRECTION audioDir, User toUser, AudioID aid)
         {
@@ -114,10 +102,6 @@ namespace TurboVUi
         public int priority;
         public byte crossMuteId;
 
-        public AudioStreamBeginMsg()
-        {
-        }
-
         public AudioStreamBeginMsg(AudioID aid, PCMAudioFormat audioFormat, AudioStreamType streamType, User toUser, User fromUser, int priority, byte crossMuteId)
         {
             this.aid = aid;
@@ -137,10 +121,6 @@ namespace TurboVUi
         public ushort idx;
         public byte[] data;
 
-        public AudioStreamDataMsg()
-        {
-        }
-
         public AudioStreamDataMsg(AudioID aid, ushort idx, byte[] data)
         {
             this.aid = aid;
@@ -153,10 +133,6 @@ namespace TurboVUi
     public class AudioStreamEndMsg
     {
         public AudioID aid;
-
-        public AudioStreamEndMsg()
-        {
-        }
 
         public AudioStreamEndMsg(AudioID aid)
         {
@@ -216,10 +192,6 @@ namespace TurboVUi
         public string text;
         public RadioDisplayStyleMsg style;
 
-        public RadioDisplayLineMsg()
-        {
-        }
-
         public RadioDisplayLineMsg(string text, RadioDisplayStyleMsg style)
         {
             this.text = text;
@@ -233,10 +205,6 @@ namespace TurboVUi
         public TextSize size;
         public TextAlign align;
         public RadioDisplayStyleFlagsMsgEnum flags;
-
-        public RadioDisplayStyleMsg()
-        {
-        }
 
         public RadioDisplayStyleMsg(TextSize size, TextAlign align, RadioDisplayStyleFlagsMsgEnum flags)
         {
@@ -274,10 +242,6 @@ namespace TurboVUi
     {
         public User user;
 
-        public CallAlertMsg()
-        {
-        }
-
         public CallAlertMsg(User user)
         {
             this.user = user;
@@ -300,10 +264,6 @@ namespace TurboVUi
     {
         public User user;
         public string text;
-
-        public SendTextMsg()
-        {
-        }
 
         public SendTextMsg(User user, string text)
         {
@@ -341,10 +301,6 @@ namespace TurboVUi
     {
         public bool enabled;
 
-        public ScanStateMsg()
-        {
-        }
-
         public ScanStateMsg(bool enabled)
         {
             this.enabled = enabled;
@@ -356,10 +312,6 @@ namespace TurboVUi
     {
         public bool enabled;
 
-        public MonitorStateMsg()
-        {
-        }
-
         public MonitorStateMsg(bool enabled)
         {
             this.enabled = enabled;
@@ -370,10 +322,6 @@ namespace TurboVUi
     public class EmergencyStateMsg
     {
         public bool enabled;
-
-        public EmergencyStateMsg()
-        {
-        }
 
         public EmergencyStateMsg(bool enabled)
         {
@@ -399,10 +347,6 @@ namespace TurboVUi
     {
         public ushort chan, zone;
 
-        public ChannelZoneStateMsg()
-        {
-        }
-
         public ChannelZoneStateMsg(ushort chan, ushort zone)
         {
             this.chan = chan;
@@ -426,10 +370,6 @@ namespace TurboVUi
 
         public PWR_LEVEL level;
 
-        public PwrStateMsg()
-        {
-        }
-
         public PwrStateMsg(XCMP_PWR_LEVEL level)
         {
             this.level = (PWR_LEVEL)level;
@@ -442,10 +382,6 @@ namespace TurboVUi
         public PUI_ID id;
         public PUI_STATE state;
 
-        public PressButtonMsg()
-        {
-        }
-
         public PressButtonMsg(PUI_ID id, PUI_STATE state)
         {
             this.id = id;
@@ -457,10 +393,6 @@ namespace TurboVUi
     public class EnterMenuMsg
     {
         public NAV_MENU_LIST_OPTIONS menu;
-
-        public EnterMenuMsg()
-        {
-        }
 
         public EnterMenuMsg(NAV_MENU_LIST_OPTIONS menu)
         {
@@ -486,10 +418,6 @@ namespace TurboVUi
     {
         public User user;
 
-        public UserRequestMsg()
-        {
-        }
-
         public UserRequestMsg(User user)
         {
             this.user = user;
@@ -499,42 +427,36 @@ namespace TurboVUi
     [Serializable]
     public class EnableRadioMsg : UserRequestMsg
     {
-        public EnableRadioMsg() { }
         public EnableRadioMsg(User user) : base(user) { }
     }
 
     [Serializable]
     public class DisableRadioMsg : UserRequestMsg
     {
-        public DisableRadioMsg() { }
         public DisableRadioMsg(User user) : base(user) { }
     }
 
     [Serializable]
     public class RemoteMonitorRadioMsg : UserRequestMsg
     {
-        public RemoteMonitorRadioMsg() { }
         public RemoteMonitorRadioMsg(User user) : base(user) { }
     }
 
     [Serializable]
     public class RemoteCheckRadioMsg : UserRequestMsg
     {
-        public RemoteCheckRadioMsg() { }
         public RemoteCheckRadioMsg(User user) : base(user) { }
     }
 
     [Serializable]
     public class DisconnectClientMsg : UserRequestMsg
     {
-        public DisconnectClientMsg() { }
         public DisconnectClientMsg(User user) : base(user) { }
     }
 
     [Serializable]
     public class ImmediateLocationRequestMsg : UserRequestMsg
     {
-        public ImmediateLocationRequestMsg() { }
         public ImmediateLocationRequestMsg(User user) : base(user) { }
     }
 
@@ -571,10 +493,6 @@ namespace TurboVUi
         public bool searchForward;
         public byte[] data;
 
-        public GetPreviousHistoryEventsMsg()
-        {
-        }
-
         public GetPreviousHistoryEventsMsg(DateTime start, uint count, bool searchForward, byte[] data)
         {
             this.start = start;
@@ -589,10 +507,6 @@ namespace TurboVUi
     {
         public AudioID aid;
         public float pos;
-
-        public HistoryAudioFileStartMsg()
-        {
-        }
 
         public HistoryAudioFileStartMsg(AudioID aid, float pos)
         {
@@ -640,10 +554,6 @@ namespace TurboVUi
     {
         public ushort id;
 
-        public PingMsg()
-        {
-        }
-
         public PingMsg(ushort id)
         {
             this.id = id;
@@ -662,10 +572,6 @@ namespace TurboVUi
         public ushort id;
         public bool reply;
         public byte[] data;
-
-        public PingDataMsg()
-        {
-        }
 
         public PingDataMsg(ushort id, bool reply, byte[] data)
         {

@@ -3,19 +3,17 @@ using System;
 namespace mototrbo_lib.XCMP
 {
     /// <summary>
-    /// An XCMP reply read from the XNL packet bytes: opcode at offset 14, result code at 16.
+    /// An XCMP reply read from the XNL packet bytes: the opcode at offset 14, the result code at 16.
     /// The empty reply (no answer came) has the failure result 0x01.
     /// </summary>
     public class XCMP_Reply
     {
-        public UInt16 Opcode;
         public byte Result = 0x01;
 
         public XCMP_Reply() { }
 
         public XCMP_Reply(byte[] b)
         {
-            Opcode = XNLPacket.Get16(b, 14);
             Result = b[16];
         }
     }

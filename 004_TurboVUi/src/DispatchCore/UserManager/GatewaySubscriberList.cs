@@ -22,10 +22,6 @@ namespace DispatchCore.UserManager
         /// </summary>
         public event OnSubscriberStatusChangeDel OnStatusChange;
 
-        public GatewaySubscriberList()
-        {
-        }
-
         public void AddGatewayClient(ITurboVUiGatewayClient client)
         {
             client.OnChangeUserStatus += client_OnChangeUserStatus;

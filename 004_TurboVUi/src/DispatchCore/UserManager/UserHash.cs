@@ -11,10 +11,6 @@ namespace DispatchCore.UserManager
         readonly List<User> users = new List<User>();
         readonly List<T> values = new List<T>();
 
-        public UserHash()
-        {
-        }
-
         /// <summary>
         /// Get gives default(T) for a user not held; set adds or replaces.
         /// </summary>
