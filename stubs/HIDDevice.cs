@@ -25,7 +25,13 @@ namespace HIDLib
 
         public static void StartNotifications()
         {
-            // Arrivals and removals are raised by Connect and Disconnect.
+            // Devices already plugged in are reported as arrivals, as the operating system does;
+            // later arrivals and removals are raised by Connect and Disconnect.
+            foreach (HIDDevice dev in GetHIDDevices())
+            {
+                if (OnDeviceAdd != null)
+                    OnDeviceAdd(dev);
+            }
         }
 
         public static HIDDevice[] GetHIDDevices()

@@ -146,6 +146,7 @@ namespace Tests
                 "Name,Type,Id,Endpoint,Aliases",
                 "Truck 1,PRI,101,127.0.0.1:4600,T1;Unit one",
                 "Dispatch,GRP,1",
+                "Bob,PRI,5,,\"2 digits, star-O, percent\"",
                 "Old MDC,MDC,1A2,,Mobile",
                 "",
                 "Yard,mdc grp,FF",
@@ -157,13 +158,14 @@ namespace Tests
             Assert.Equal("127.0.0.1", truck.endpoint.host);
             Assert.Equal(4600, truck.endpoint.port);
             Assert.Equal(new[] { "T1", "Unit one" }, truck.aliases);
+            Assert.Equal(new[] { "2 digits", "star-O", "percent" }, list.GetContact(Radio(5)).aliases);
             Assert.Equal("Dispatch", list.GetContact(User.CreateDigitalGroupId(1, "")).name);
             ContactSubscriber mdc = list.GetContact(User.CreateRadioId(XCMP_CALLCTRL_REMOTE_ADDR_TYPE.XCMP_CALLCTRL_REMOTE_ADDR_TYPE_RADIO, 418, ""));
             Assert.Equal("Old MDC", mdc.name);
             Assert.Null(mdc.endpoint);
             Assert.Equal("Yard", list.GetContact(User.CreateMDCGroupId(255, "")).name);
             Assert.Null(list.GetContact(Radio(418)));
-            Assert.Equal(4, list.GetAllContacts().Count());
+            Assert.Equal(5, list.GetAllContacts().Count());
             Assert.Equal(new[] { "Dispatch", "Yard" }, list.GroupOrder);
 
             File.WriteAllLines(path, new string[] { "Name,Type,Id", "A,PRI,1", "B,PRI,x1" });

@@ -65,12 +65,16 @@ namespace Tests
             m.LoadConfig("DEVICE,Pedal,2002,1\nBUTTON,Left,1,1,1,0");
             List<string> events = new List<string>();
             m.OnButtonStateChange += s => events.Add(s.ButtonConfig.Name + " " + s);
+            HIDDevice before = HIDDevice.Connect("p1", 2002, 1);
             m.Start();
-            HIDDevice dev = HIDDevice.Connect("p", 2002, 1);
-            foreach (byte b in new byte[] { 1, 1, 0, 0 })
-                dev.SendReport(new byte[] { 0, b });
-            dev.Disconnect();
-            Assert.Equal(new[] { "Left PRESSED", "Left RELEASED" }, events);
+            HIDDevice after = HIDDevice.Connect("p2", 2002, 1);
+            foreach (HIDDevice dev in new[] { before, after })
+            {
+                foreach (byte b in new byte[] { 1, 1, 0, 0 })
+                    dev.SendReport(new byte[] { 0, b });
+                dev.Disconnect();
+            }
+            Assert.Equal(new[] { "Left PRESSED", "Left RELEASED", "Left PRESSED", "Left RELEASED" }, events);
         }
     }
 }

@@ -83,8 +83,8 @@ namespace DispatchCore.UserManager
             // trim quotes type stuff
             for (int i = 0; i < str.Length; i++)
             {
-                // Strips only quote characters at both ends. Spaces stay, and commas inside quotes
-                // have already been split.
+                // Strips only quote characters at both ends. Spaces stay, and a quoted cell with
+                // commas is split here too: the alias cell is joined again from its columns.
                 str[i] = str[i].Trim('"');
             }
 
@@ -132,7 +132,7 @@ namespace DispatchCore.UserManager
             if (cols.Length >= 5)
             {
                 //we trim the whitespace oin addition to the comma and semicolon split due to some user-created lines looking like: "2 digits, star-O, percent"
-                aliases = cols[4].Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                aliases = string.Join(",", cols, 4, cols.Length - 4).Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
 
                 for (int i = 0; i < aliases.Length; i++)
                 {
