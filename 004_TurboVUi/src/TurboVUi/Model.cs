@@ -163,10 +163,6 @@ namespace TurboVUi
         public ushort samplesPerSecond, bitsPerSample;
         public AudioFormatCompression compression;
 
-        public PCMAudioFormat()
-        {
-        }
-
         public PCMAudioFormat(ushort samplesPerSecond, ushort bitsPerSample, AudioFormatCompression compression)
         {
             this.samplesPerSecond = samplesPerSecond;
