@@ -80,10 +80,9 @@ namespace Tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(root, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
             Assert.True(MototrboNetworkConfig.SetRadioNetworkParams(IPAddress.Parse("192.168.10.1"), 12, 225));
-            string[] expected = { "ADD 12.0.0.0 MASK 255.0.0.0 192.168.10.1", "ADD 225.0.0.0 MASK 255.0.0.0 192.168.10.1", "DELETE 12.0.0.0", "DELETE 225.0.0.0" };
-            for (int i = 0; i < 100 && File.ReadAllLines(log).Length < 4; i++)
-                Thread.Sleep(50);
-            Assert.Equal(expected, File.ReadAllLines(log).OrderBy(l => l));
+            // each old route is deleted before its new one is added, all done when the call returns
+            string[] expected = { "DELETE 12.0.0.0", "ADD 12.0.0.0 MASK 255.0.0.0 192.168.10.1", "DELETE 225.0.0.0", "ADD 225.0.0.0 MASK 255.0.0.0 192.168.10.1" };
+            Assert.Equal(expected, File.ReadAllLines(log));
 
             Assert.Equal("12.0.34.46", MototrboNetworkConfig.GetPrivateAddress(8750));
             Assert.Equal(8750u, MototrboNetworkConfig.GetRadioIdFromAddress(IPAddress.Parse("12.0.34.46")));

@@ -36,6 +36,7 @@ namespace Tests
             Assert.Equal(0, rep.Result);
             Assert.Equal(chan + 2, rep.Channel);
             Assert.Equal(radio.Zone, rep.Zone);
+            Assert.Equal(0, r.XCMP_QueryItemsInList(NAV_MENU_LIST_OPTIONS.MAIN_MENU, NAV_DISPLAY_MODE.LIST).Result);
         }
 
         [Fact]
@@ -58,8 +59,10 @@ namespace Tests
             Mototrbo_Radio r = new Mototrbo_Radio("127.0.0.1");
             radio.Answer = false;
             XCMP_ChannelZoneSelRep rep = r.XCMP_ChannelZoneReq(CHZNSEL_FUNCTION.CHANNEL_UP, 0, 1);
+            XCMP_NavRep list = r.XCMP_QueryItemsInList(NAV_MENU_LIST_OPTIONS.MAIN_MENU, NAV_DISPLAY_MODE.LIST);
             radio.Answer = true;
             Assert.NotEqual(0, rep.Result);
+            Assert.NotEqual(0, list.Result);
         }
     }
 }

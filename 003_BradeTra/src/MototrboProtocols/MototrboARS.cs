@@ -89,13 +89,16 @@ namespace MototrboProtocols
         /// </summary>
         public void Disconnect()
         {
-            if (socket != null)
+            lock (this)
             {
-                // Delegates compare by target and method, so this new instance removes the handler
-                // added in Connect.
-                socket.OnReceiveData -= new OnUDPAsyncSocketReceiveDataDel(socket_OnReceiveData);
-                socket.Dispose();
-                socket = null;
+                if (socket != null)
+                {
+                    // Delegates compare by target and method, so this new instance removes the handler
+                    // added in Connect.
+                    socket.OnReceiveData -= new OnUDPAsyncSocketReceiveDataDel(socket_OnReceiveData);
+                    socket.Dispose();
+                    socket = null;
+                }
             }
         }
 
@@ -197,7 +200,9 @@ namespace MototrboProtocols
             byte[] barr = msg.GetBytes();
             lock (this)
             {
-                socket.SendAsync(barr, endPoint);
+                // A Disconnect during the receive callback leaves no socket: the ack is dropped.
+                if (socket != null)
+                    socket.SendAsync(barr, endPoint);
             }
         }
 

@@ -32,6 +32,7 @@ namespace MototrboProtocols
             if (caiNetwork >= 1 && caiNetwork <= 126)
             {
                 CAINetwork = caiNetwork;
+                AddRouteToTable(caiNetwork.ToString() + ".0.0.0", "255.0.0.0", radioIp.ToString());
             }
             else
             {
@@ -41,14 +42,12 @@ namespace MototrboProtocols
             if (caiGroupNetwork >= 225 && caiGroupNetwork <= 239)
             {
                 CAIGroupNetwork = caiGroupNetwork;
+                AddRouteToTable(caiGroupNetwork.ToString() + ".0.0.0", "255.0.0.0", radioIp.ToString());
             }
             else
             {
                 valid = false;
             }
-
-            AddRouteToTable(caiNetwork.ToString() + ".0.0.0", "255.0.0.0", radioIp.ToString());
-            AddRouteToTable(caiGroupNetwork.ToString() + ".0.0.0", "255.0.0.0", radioIp.ToString());
 
             return valid;
         }
@@ -135,10 +134,12 @@ namespace MototrboProtocols
         private static void AddRouteToTable(String network, String mask, String destinationIp)
         {
             // The old route for the network is deleted first so a route from an earlier run with
-            // another gateway is replaced. Process.Start returns without waiting, so success of
-            // either command is not reported.
-            Process.Start("route", "DELETE " + network);
-            Process.Start("route", "ADD " + network + " MASK " + mask + " " + destinationIp);
+            // another gateway is replaced. Each command is waited for, but its success is not
+            // reported.
+            using (Process delete = Process.Start("route", "DELETE " + network))
+                delete.WaitForExit();
+            using (Process add = Process.Start("route", "ADD " + network + " MASK " + mask + " " + destinationIp))
+                add.WaitForExit();
         }
 
         public static IPAddress GetLocalInterfaceFromRadioIp(IPAddress radioIp)
