@@ -120,6 +120,8 @@ namespace Tests
                     Assert.Equal(101u, cb.SelectedUser.id);
                     cb.SelectByNameOrId("call base radio(103)");
                     Assert.Equal(103u, cb.SelectedUser.id);
+                    // alice's id 1 is a prefix of 102: the longest listed id wins
+                    cb.ShowClients = true;
                     cb.SelectByNameOrId("102");
                     Assert.Equal(102u, cb.SelectedUser.id);
                     cb.SelectByNameOrId("nobody");
@@ -150,7 +152,8 @@ namespace Tests
                 "Old MDC,MDC,1A2,,Mobile",
                 "",
                 "Yard,mdc grp,FF",
-                "Order,GroupOrder,Dispatch,Yard" });
+                "Order,GroupOrder,Dispatch,Yard",
+                "Carl, PRI, 7" });
             ContactSubscriberList list = new ContactListImporter().LoadFrom(path);
 
             ContactSubscriber truck = list.GetContact(Radio(101));
@@ -165,7 +168,8 @@ namespace Tests
             Assert.Null(mdc.endpoint);
             Assert.Equal("Yard", list.GetContact(User.CreateMDCGroupId(255, "")).name);
             Assert.Null(list.GetContact(Radio(418)));
-            Assert.Equal(5, list.GetAllContacts().Count());
+            Assert.Equal("Carl", list.GetContact(Radio(7)).name);
+            Assert.Equal(6, list.GetAllContacts().Count());
             Assert.Equal(new[] { "Dispatch", "Yard" }, list.GroupOrder);
 
             File.WriteAllLines(path, new string[] { "Name,Type,Id", "A,PRI,1", "B,PRI,x1" });

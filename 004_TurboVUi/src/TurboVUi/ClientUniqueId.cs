@@ -87,9 +87,11 @@ namespace TurboVUi
             try
             {
                 // A missing key or value throws here, and the catch turns that into 0.
-                RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(@"Software\BraroRio\TurboVUi", false);
-                string val = (string)hkcu.GetValue("ClientUniqueId");
-                return ulong.Parse(val);
+                using (RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(@"Software\BraroRio\TurboVUi", false))
+                {
+                    string val = (string)hkcu.GetValue("ClientUniqueId");
+                    return ulong.Parse(val);
+                }
             }
             catch
             {
@@ -101,9 +103,11 @@ namespace TurboVUi
         {
             try
             {
-                RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(@"Software\BraroRio\TurboVUi", true);
-                // Stored as a decimal string, matching the ulong.Parse in GetRegVal.
-                hkcu.SetValue("ClientUniqueId", id.ToString());
+                using (RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(@"Software\BraroRio\TurboVUi", true))
+                {
+                    // Stored as a decimal string, matching the ulong.Parse in GetRegVal.
+                    hkcu.SetValue("ClientUniqueId", id.ToString());
+                }
             }
             catch { }
         }

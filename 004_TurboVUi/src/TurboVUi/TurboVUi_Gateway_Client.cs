@@ -388,7 +388,7 @@ namespace TurboVUi
                 isConnecting = true;
                 // Clear Any Login State
                 ResetState();
-                isConnecting = false;
+                // isConnecting is cleared when the attempt ends: login reply, failed connect or disconnect
                 socket.ConnectAsync((IPEndPoint)Host);
             }
         }
@@ -461,6 +461,7 @@ namespace TurboVUi
 
             // Clear Any Login State
             ResetState();
+            isConnecting = false;
 
             loginReply = new LoginReply();
             if (OnDisconnect != null)
@@ -844,7 +845,8 @@ namespace TurboVUi
             socket.SendObjectToServer(new PingDataMsg(pingId, reply, data));
             bool ret = recvPingEvent.WaitOne(3000);
             DateTime end = DateTime.Now;
-            return end - start;
+            // No reply within 3 s gives TimeSpan.MaxValue.
+            return ret ? end - start : TimeSpan.MaxValue;
         }
 
         void RECV_PingDataMsg(SocketConnection sockconn, PingDataMsg msg, ReceiveMessageData<PingDataMsg> args)
@@ -1130,30 +1132,34 @@ namespace TurboVUi
 
         public void TransmitData(byte[] pcmData)
         {
-            if (this.sendAudioState == SENDAUDIOSTATE.WAITING)
+            // Under the lock, so the buffer is not replaced or sent while it is written.
+            lock (this)
             {
-                transmitAudioWhileWaiting.Write(pcmData, 0, pcmData.Length);
-            }
-            else if (this.sendAudioState == SENDAUDIOSTATE.TRANSFERING)
-            {
-                int chunkSize = 22048;
-
-                MemoryStream ms = new MemoryStream(pcmData);
-                while (ms.Position < ms.Length)
+                if (this.sendAudioState == SENDAUDIOSTATE.WAITING)
                 {
-                    byte[] buf = new byte[Math.Min(chunkSize, ms.Length - ms.Position)];
-                    int readLength = ms.Read(buf, 0, buf.Length);
+                    transmitAudioWhileWaiting.Write(pcmData, 0, pcmData.Length);
+                }
+                else if (this.sendAudioState == SENDAUDIOSTATE.TRANSFERING)
+                {
+                    int chunkSize = 22048;
 
-                    byte[] audioBytes = ConvertAudio.Encode(sendAudioId, buf, AudioFormatCompression);
-                    if (audioBytes != null && audioBytes.Length > 0)
+                    MemoryStream ms = new MemoryStream(pcmData);
+                    while (ms.Position < ms.Length)
                     {
-                        AudioStreamDataMsg audioStreamData = new AudioStreamDataMsg(sendAudioId, (ushort)sendAudioPacketIdx, audioBytes);
-                        socket.SendObjectToServer(audioStreamData);
+                        byte[] buf = new byte[Math.Min(chunkSize, ms.Length - ms.Position)];
+                        int readLength = ms.Read(buf, 0, buf.Length);
 
-                        if (OnTxAudioStreamData != null)
-                            OnTxAudioStreamData(this, new AudioStreamDataMsg(sendAudioId, (ushort)sendAudioPacketIdx, buf));
+                        byte[] audioBytes = ConvertAudio.Encode(sendAudioId, buf, AudioFormatCompression);
+                        if (audioBytes != null && audioBytes.Length > 0)
+                        {
+                            AudioStreamDataMsg audioStreamData = new AudioStreamDataMsg(sendAudioId, (ushort)sendAudioPacketIdx, audioBytes);
+                            socket.SendObjectToServer(audioStreamData);
 
-                        sendAudioPacketIdx++;
+                            if (OnTxAudioStreamData != null)
+                                OnTxAudioStreamData(this, new AudioStreamDataMsg(sendAudioId, (ushort)sendAudioPacketIdx, buf));
+
+                            sendAudioPacketIdx++;
+                        }
                     }
                 }
             }
@@ -1167,7 +1173,9 @@ namespace TurboVUi
         {
             lock (this)
             {
-                RECV_RequestToSendAudioReply(null, new RequestToSendAudioReplyMsg(false, 0, unchecked((AUDIO_DIRECTION)(-1)), User.CreateUnknownId(), new AudioID()), null);
+                // A reply that came just before the timeout has answered the request already.
+                if (sendAudioState == SENDAUDIOSTATE.WAITING)
+                    RECV_RequestToSendAudioReply(null, new RequestToSendAudioReplyMsg(false, 0, unchecked((AUDIO_DIRECTION)(-1)), User.CreateUnknownId(), new AudioID()), null);
             }
         }
 
@@ -1315,25 +1323,23 @@ namespace TurboVUi
         {
             FileLog.Debug("TurboVUi_Gateway_Client.RECV_AudioStreamEnd: " + msg.aid);
             if (AllowAudio)
-            {
                 AudioManager.EndAudio(msg.aid);
-                //Received from Server
-                if (sendAudioId != null && msg.aid == sendAudioId)
+            //Received from Server: the end of our own transmission counts even with AllowAudio off
+            if (sendAudioId != null && msg.aid == sendAudioId)
+            {
+                if (sendAudioState == SENDAUDIOSTATE.TRANSFERING)
                 {
-                    if (sendAudioState == SENDAUDIOSTATE.TRANSFERING)
-                    {
-                        OnTransmitStatusChangeDel cb = onTransmitStatusChange;
-                        this.EndTransmit();
+                    OnTransmitStatusChangeDel cb = onTransmitStatusChange;
+                    this.EndTransmit();
 
-                        if (cb != null)
-                            cb(TRANSMIT_STATUS_CHANGE.SERVER_END);
-                    }
+                    if (cb != null)
+                        cb(TRANSMIT_STATUS_CHANGE.SERVER_END);
                 }
-
-
-                if (this.OnRxAudioStreamEnd != null)
-                    OnRxAudioStreamEnd(this, msg);
             }
+
+
+            if (AllowAudio && this.OnRxAudioStreamEnd != null)
+                OnRxAudioStreamEnd(this, msg);
         }
 
         #endregion

@@ -212,7 +212,8 @@ namespace TurboVUi
 
         /// <summary>
         /// Tries, in order, exact name, then text containing a listed name, then text starting with
-        /// a listed id. The first match wins. With no match the unknown-id user is selected.
+        /// a listed id. In each step the longest listed name or id that matches wins, the first of
+        /// equal ones. With no match the unknown-id user is selected.
         /// </summary>
         public void SelectByNameOrId(string str)
         {
@@ -233,30 +234,39 @@ namespace TurboVUi
                 }
 
                 // second loop tries to find against '{name} radio({id})'
+                User found = null;
                 foreach (object obj in Items)
                 {
                     ComboBoxItem cbx = (ComboBoxItem)obj;
                     if (!string.IsNullOrEmpty(cbx.User.name))
                     {
                         // Example: "bob radio(1234)" contains "bob", so the item named Bob is
-                        // chosen here.
-                        if (str.Contains(cbx.User.name.ToLower()))
+                        // chosen here, unless a longer listed name such as "Bobby" is in it too.
+                        if (str.Contains(cbx.User.name.ToLower()) && (found == null || cbx.User.name.Length > found.name.Length))
                         {
-                            SelectedUser = cbx.User;
-                            return;
+                            found = cbx.User;
                         }
                     }
+                }
+                if (found != null)
+                {
+                    SelectedUser = found;
+                    return;
                 }
 
                 // third loop tries to find just by id
                 foreach (object obj in Items)
                 {
                     ComboBoxItem cbx = (ComboBoxItem)obj;
-                    if (str.StartsWith(cbx.User.id.ToString()))
+                    if (str.StartsWith(cbx.User.id.ToString()) && (found == null || cbx.User.id.ToString().Length > found.id.ToString().Length))
                     {
-                        SelectedUser = cbx.User;
-                        return;
+                        found = cbx.User;
                     }
+                }
+                if (found != null)
+                {
+                    SelectedUser = found;
+                    return;
                 }
             }
 
@@ -351,12 +361,14 @@ namespace TurboVUi
                         string str = (cbx.User.id == 0) ? "(Default)" : cbx.User.ToString();
                         // Text starts after the icon plus a 5 px gap: 26 + 5 = 31 px from the
                         // row's left edge.
-                        e.Graphics.DrawString(str, e.Font, new SolidBrush(foreColor), bounds.Left + imageSize.Width + 5, bounds.Top + 3);
+                        using (SolidBrush brush = new SolidBrush(foreColor))
+                            e.Graphics.DrawString(str, e.Font, brush, bounds.Left + imageSize.Width + 5, bounds.Top + 3);
                     }
                     else
                     {
                         object obj = Items[e.Index];
-                        e.Graphics.DrawString(obj.ToString(), e.Font, new SolidBrush(e.ForeColor), bounds.Left + imageSize.Width + 5, bounds.Top + 3);
+                        using (SolidBrush brush = new SolidBrush(e.ForeColor))
+                            e.Graphics.DrawString(obj.ToString(), e.Font, brush, bounds.Left + imageSize.Width + 5, bounds.Top + 3);
                     }
                 }
 

@@ -146,7 +146,8 @@ namespace DispatchCore.UserManager
 
         User CreateUserFromParams(string userType, string id)
         {
-            userType = userType.ToUpper();
+            // Spaces around the type are ignored, as in IsContact.
+            userType = userType.ToUpper().Trim();
 
             // Digital ids are decimal. MDC ids are hexadecimal: "1A2" becomes 418.
             if (userType == DIG_PRI1 || userType == DIG_PRI2)
@@ -178,9 +179,9 @@ namespace DispatchCore.UserManager
         {
             UInt32 alias_tb_id = 0;
 
-            // Throws on text that is not a number in the given base, or that does not fit in 32
-            // bits.
-            alias_tb_id = Convert.ToUInt32(str, fromBase);
+            // Surrounding spaces are ignored. Throws on text that is not a number in the given base,
+            // or that does not fit in 32 bits.
+            alias_tb_id = Convert.ToUInt32(str.Trim(), fromBase);
 
             return alias_tb_id;
         }
