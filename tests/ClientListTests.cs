@@ -152,7 +152,7 @@ namespace Tests
                 "Old MDC,MDC,1A2,,Mobile",
                 "",
                 "Yard,mdc grp,FF",
-                "Order,GroupOrder,Dispatch,Yard",
+                "Order, GroupOrder,Dispatch,Yard",
                 "Carl, PRI, 7" });
             ContactSubscriberList list = new ContactListImporter().LoadFrom(path);
 

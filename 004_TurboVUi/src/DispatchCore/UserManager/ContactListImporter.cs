@@ -55,7 +55,7 @@ namespace DispatchCore.UserManager
                         ContactSubscriber sub = GetSubscriberFromCols(str);
                         nlist.Add(sub);
                     }
-                    else if (type.ToLower() == GROUP_ORDER.ToLower())
+                    else if (type.Trim().ToLower() == GROUP_ORDER.ToLower())
                     {
                         // Only the last GroupOrder row counts. Its entries are taken from the
                         // third column onward.
@@ -146,7 +146,7 @@ namespace DispatchCore.UserManager
 
         User CreateUserFromParams(string userType, string id)
         {
-            // Spaces around the type are ignored, as in IsContact.
+            // Spaces around the type are ignored, as in IsContact and the GroupOrder check.
             userType = userType.ToUpper().Trim();
 
             // Digital ids are decimal. MDC ids are hexadecimal: "1A2" becomes 418.
