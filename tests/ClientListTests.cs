@@ -49,7 +49,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J19_GatewayClientEventsFeedTheSubscriberLists()
+        public void GatewayClientEventsFeedTheSubscriberLists()
         {
             GatewaySubscriberList gwList = new GatewaySubscriberList();
             DispatchSubscriberList list = new DispatchSubscriberList(gwList);
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_ComboboxFiltersAndSelectsUsers()
+        public void ComboboxFiltersAndSelectsUsers()
         {
             Shared.UIHandler.Instance = new Shared.UIHandler();
             GatewaySubscriberList gwList = new GatewaySubscriberList();
@@ -141,7 +141,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_ContactListImporterLoadsCsv()
+        public void ContactListImporterLoadsCsv()
         {
             string path = Path.GetTempFileName();
             File.WriteAllLines(path, new string[] {
@@ -179,7 +179,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J22_ImageIndexesAndClientUniqueId()
+        public void ImageIndexesAndClientUniqueId()
         {
             Assert.Equal(1, TurboVUi_Client_Helper.GetImageIndexFromUser(new User { isClient = true, isAdmin = true }, false));
             Assert.Equal(2, TurboVUi_Client_Helper.GetImageIndexFromUser(new User { isClient = true, isGroup = true }, true));

@@ -133,7 +133,8 @@ namespace Tests
         {
             TurboVUi_Gateway_Client.AudioFormatCompression = AudioFormatCompression.Normal;
             SoundOutput.Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            TurboVUi_Gateway_Client a = Login("mu"), b = Login("law");
+            TurboVUi_Gateway_Client a = Login("mu");
+            Login("law");
             byte[] pcm = Tone();
 
             string path = Played(() => Transmit(a, 1, pcm));
