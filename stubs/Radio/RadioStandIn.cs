@@ -58,19 +58,19 @@ namespace RadioStub
                     else if (op == 0x0B)    // data message: ack, then handle the XCMP message
                     {
                         Send(s, 0x0C, f[4], f[5], src, Get16(f, 10), new byte[0]);
-                        int x = Get16(f, 14);
-                        if (x == 0xB400)
+                        int xcmpOp = Get16(f, 14);
+                        if (xcmpOp == 0xB400)
                             Data(s, addr, ref n, new byte[] { 0xB4, 0x00, 1, 0, 0, 0, 1 });
                         else
                         {
                             Interlocked.Increment(ref Requests);
-                            Console.WriteLine("XCMP request 0x" + x.ToString("X4"));
-                            if (Answer && x < 0x8000)
+                            Console.WriteLine("XCMP request 0x" + xcmpOp.ToString("X4"));
+                            if (Answer && xcmpOp < 0x8000)
                             {
-                                byte[] d = Reply(x, f);
+                                byte[] d = Reply(xcmpOp, f);
                                 byte[] r = new byte[3 + d.Length];
-                                r[0] = (byte)((x >> 8) | 0x80);
-                                r[1] = (byte)x;
+                                r[0] = (byte)((xcmpOp >> 8) | 0x80);
+                                r[1] = (byte)xcmpOp;
                                 d.CopyTo(r, 3);
                                 Data(s, addr, ref n, r);
                             }

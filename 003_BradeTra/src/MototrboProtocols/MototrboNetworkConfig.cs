@@ -92,7 +92,7 @@ namespace MototrboProtocols
         {
             // For example, CAINetwork 12 and radioId 8750 give 12*2^24 + 8750, which is
             // 12.0.34.46. A radioId of 2^24 or more spills into the first octet.
-            UInt32 dwNetworkBO = (UInt32)IPAddress.HostToNetworkOrder((Int32)((Int32)CAINetwork * (Int32)0x00000100 * (Int32)0x00010000 + (Int32)radioId));
+            UInt32 dwNetworkBO = (UInt32)IPAddress.HostToNetworkOrder(CAINetwork * 0x00000100 * 0x00010000 + (Int32)radioId);
             IPAddress ad = new IPAddress(dwNetworkBO);
             return ad.ToString();
         }
@@ -108,7 +108,7 @@ namespace MototrboProtocols
             // With 225..239 the product exceeds Int32.MaxValue and wraps in the default unchecked
             // context. The cast to UInt32 keeps the bits, so group 225 with groupId 1 gives
             // 225.0.0.1.
-            UInt32 dwNetworkBO = (UInt32)IPAddress.HostToNetworkOrder((Int32)0x00010000 * (Int32)0x00000100 * CAIGroupNetwork + groupId);
+            UInt32 dwNetworkBO = (UInt32)IPAddress.HostToNetworkOrder(0x00010000 * 0x00000100 * CAIGroupNetwork + groupId);
             IPAddress ad = new IPAddress(dwNetworkBO);
             return ad.ToString();
         }
@@ -171,7 +171,7 @@ namespace MototrboProtocols
             // Each 16-byte block plus 8 overhead slots costs 60 ms. For example, 40 bytes gives (3
             // + 8) * 60 = 660 ms.
             Int32 Flight = (Int32)(Math.Ceiling((Double)dataLen / NetRate) + MsgOverhead);
-            TimeSpan flightTIme = new TimeSpan(0, 0, 0, 0, (Int32)(Flight * TimePerRetry));
+            TimeSpan flightTIme = new TimeSpan(0, 0, 0, 0, Flight * TimePerRetry);
 
             return flightTIme;
         }

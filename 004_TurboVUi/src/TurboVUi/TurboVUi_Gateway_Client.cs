@@ -1297,7 +1297,7 @@ namespace TurboVUi
             FileLog.Debug("TurboVUi_Gateway_Client.RECV_AudioStreamBegin: " + msg.aid);
             if (AllowAudio)
             {
-                AudioManager.BeginAudio(msg.aid, msg.audioFormat, true, this, (uint)msg.crossMuteId, (uint)msg.fromUser.id, msg.fromUser.isClient);
+                AudioManager.BeginAudio(msg.aid, msg.audioFormat, true, this, msg.crossMuteId, msg.fromUser.id, msg.fromUser.isClient);
                 if (this.OnRxAudioStreamBegin != null)
                     OnRxAudioStreamBegin(this, msg);
             }
@@ -1464,7 +1464,7 @@ namespace TurboVUi
                 int n = msg.ind_id.Length < msg.state.Length ? msg.ind_id.Length : msg.state.Length;
                 for (int i = 0; i < n; i++)
                 {
-                    OnIndicatorUpdate((INDICATOR_ID)msg.ind_id[i], msg.state[i]);
+                    OnIndicatorUpdate(msg.ind_id[i], msg.state[i]);
                 }
             }
         }

@@ -177,13 +177,9 @@ namespace DispatchCore.UserManager
 
         uint GetAliasTableId(string str, int fromBase)
         {
-            UInt32 alias_tb_id = 0;
-
             // Surrounding spaces are ignored. Throws on text that is not a number in the given base,
             // or that does not fit in 32 bits.
-            alias_tb_id = Convert.ToUInt32(str.Trim(), fromBase);
-
-            return alias_tb_id;
+            return Convert.ToUInt32(str.Trim(), fromBase);
         }
     }
 }
