@@ -171,9 +171,7 @@ namespace MototrboProtocols
             // Each 16-byte block plus 8 overhead slots costs 60 ms. For example, 40 bytes gives (3
             // + 8) * 60 = 660 ms.
             Int32 Flight = (Int32)(Math.Ceiling((Double)dataLen / NetRate) + MsgOverhead);
-            TimeSpan flightTIme = new TimeSpan(0, 0, 0, 0, Flight * TimePerRetry);
-
-            return flightTIme;
+            return new TimeSpan(0, 0, 0, 0, Flight * TimePerRetry);
         }
 
         /// <summary>
@@ -198,8 +196,7 @@ namespace MototrboProtocols
             double retryTime = MaxLinkLayerRetry * datFlight.TotalMilliseconds + MaxLinkLayerRetry * ackFlight.TotalMilliseconds +
                 MsgDemodTime + XCMP2_RetryInterval + Fudge;
 
-            TimeSpan retry = new TimeSpan(0, 0, 0, 0, (Int32)retryTime);
-            return retry;
+            return new TimeSpan(0, 0, 0, 0, (Int32)retryTime);
 
         }
     }
